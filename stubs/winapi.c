@@ -9,8 +9,7 @@
 static Display *display;
 
 /* Fonts are only checked for: nonzero when the file (a path with backslashes) is there. */
-static int FontFileExists(const char *lpFileName)
-{
+static int FontFileExists(const char *lpFileName) {
 	char path[4096];
 	int i;
 	for (i = 0; lpFileName[i] && i < 4095; i++)
@@ -27,8 +26,7 @@ int RemoveFontResource(const char *lpFileName) { return FontFileExists(lpFileNam
 int SendMessage(int hWnd, unsigned Msg, int wParam, int lParam) { return 1; }
 
 /* Sets key=value under [section] of %windir%/win.ini. */
-int WriteProfileString(const char *lpszSection, const char *lpszKeyName, const char *lpszString)
-{
+int WriteProfileString(const char *lpszSection, const char *lpszKeyName, const char *lpszString) {
 	char ini[4096], tmp[4100], line[4096];
 	size_t sectionLength = strlen(lpszSection), keyLength = strlen(lpszKeyName);
 	int inSection = 0, written = 0;
@@ -43,8 +41,6 @@ int WriteProfileString(const char *lpszSection, const char *lpszKeyName, const c
 				written = fprintf(out, "%s=%s\n", lpszKeyName, lpszString);
 			inSection = !strncasecmp(line + 1, lpszSection, sectionLength) && line[sectionLength + 1] == ']';
 		} else if (inSection && !strncasecmp(line, lpszKeyName, keyLength) && line[keyLength] == '=') {
-			if (!written)
-				written = fprintf(out, "%s=%s\n", lpszKeyName, lpszString);
 			continue;
 		}
 		fputs(line, out);
@@ -60,8 +56,7 @@ int WriteProfileString(const char *lpszSection, const char *lpszKeyName, const c
 }
 
 /* The X window of $DISPLAY named lpWindowName, searched from the root window down; 0 when there is none. */
-static Window FindNamed(Window window, const char *lpWindowName)
-{
+static Window FindNamed(Window window, const char *lpWindowName) {
 	Window root, parent, *children, found = 0;
 	unsigned count, i;
 	char *name;
@@ -78,16 +73,14 @@ static Window FindNamed(Window window, const char *lpWindowName)
 	return found;
 }
 
-void *FindWindow(const char *lpClassName, const char *lpWindowName)
-{
+void *FindWindow(const char *lpClassName, const char *lpWindowName) {
 	if (!display && !(display = XOpenDisplay(NULL)))
 		return NULL;
 	return (void *) FindNamed(DefaultRootWindow(display), lpWindowName);
 }
 
 /* WM_CLOSE asks the window to close, as a window manager does: a WM_DELETE_WINDOW client message. */
-int PostMessage(void *hWnd, int msg, void *wParam, void *lParam)
-{
+int PostMessage(void *hWnd, int msg, void *wParam, void *lParam) {
 	XEvent event = { 0 };
 	if (msg != 0x0010 || !display)
 		return 0;
