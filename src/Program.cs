@@ -54,7 +54,7 @@ namespace insfonts
 
 					// Any installed copy is unloaded first so File.Copy can overwrite it.
 					if (File.Exists(path_d)) {
-						if (RemoveFontResource(path_d) == 0) {
+						if (RemoveFontResource(path_d) != 0) {
 							SendMessage(HWND_BROADCAST, WM_FONTCHANGE, 0, 0);
 						}
 					}
@@ -62,11 +62,12 @@ namespace insfonts
 					try {
 						File.Copy(path_s, path_d, true);
 						string fonT_name;
-						PrivateFontCollection pfcColl = new PrivateFontCollection();
-						pfcColl.AddFontFile(path_d);
-						// The registry value name is the first family name plus " (TrueType)". A
-						// file with no family throws here and falls into the catch.
-						fonT_name = pfcColl.Families[0].Name + " (TrueType)";
+						using (PrivateFontCollection pfcColl = new PrivateFontCollection()) {
+							pfcColl.AddFontFile(path_d);
+							// The registry value name is the first family name plus " (TrueType)". A
+							// file with no family throws here and falls into the catch.
+							fonT_name = pfcColl.Families[0].Name + " (TrueType)";
+						}
 
 						fonT = AddFontResource(path_d);
 						ret = SendMessage(HWND_BROADCAST, WM_FONTCHANGE, 0, 0);
@@ -78,9 +79,10 @@ namespace insfonts
 							File.Delete(path_s);
 						}
 						
-						// Each successful file resets this to 0, so the message reflects only the
-						// last file processed.
-						erroR = 0;
+						// A successful file leaves an earlier failure (2) standing.
+						if (erroR != 2) {
+							erroR = 0;
+						}
 
 					} catch (Exception) {
 						fonT = AddFontResource(path_d);
