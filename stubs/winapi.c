@@ -22,7 +22,7 @@ int AddFontResource(const char *lpFileName) { return FontFileExists(lpFileName);
 
 int RemoveFontResource(const char *lpFileName) { return FontFileExists(lpFileName); }
 
-/* The broadcast is delivered. */
+/* Nothing here listens for the broadcast; it is reported as delivered. */
 int SendMessage(int hWnd, unsigned Msg, int wParam, int lParam) { return 1; }
 
 /* Sets key=value under [section] of %windir%/win.ini. */
