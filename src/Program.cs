@@ -34,19 +34,19 @@ namespace insfonts
 		{
 			
 			string fontpath = Environment.GetEnvironmentVariable("windir") + "\\fonts";
-			int fonT = 0;
+			int added = 0;
 			int ret = 0;
-			int erroR = 0;
+			int error = 0;
 			
 			string fontpat = "*.ttf";
 			string path = Directory.GetCurrentDirectory();
-			ArrayList Mymess = new ArrayList();
+			ArrayList MyFiles = new ArrayList();
 			DirectoryInfo di = new DirectoryInfo(path);
-			GetFiles(di, fontpat, ref Mymess);
-			if (Mymess.Count == 0) {
-				erroR = 1;
+			GetFiles(di, fontpat, ref MyFiles);
+			if (MyFiles.Count == 0) {
+				error = 1;
 			} else {
-				foreach (string MyFile in Mymess) {
+				foreach (string MyFile in MyFiles) {
 					string path_s = MyFile;
 					string filename = Path.GetFileName(path_s);
 					string path_d = fontpath + "\\" + filename;
@@ -61,62 +61,62 @@ namespace insfonts
 
 					try {
 						File.Copy(path_s, path_d, true);
-						string fonT_name;
+						string font_name;
 						using (PrivateFontCollection pfcColl = new PrivateFontCollection()) {
 							pfcColl.AddFontFile(path_d);
 							// The registry value name is the first family name plus " (TrueType)". A
 							// file with no family throws here and falls into the catch.
-							fonT_name = pfcColl.Families[0].Name + " (TrueType)";
+							font_name = pfcColl.Families[0].Name + " (TrueType)";
 						}
 
-						fonT = AddFontResource(path_d);
+						added = AddFontResource(path_d);
 						ret = SendMessage(HWND_BROADCAST, WM_FONTCHANGE, 0, 0);
 						
 						// The registry entry is written and the source file deleted only when the
 						// broadcast returns 1; otherwise the source stays for the next run.
 						if (ret == 1) {
-							WriteProfileString("fonts", fonT_name, filename);
+							WriteProfileString("fonts", font_name, filename);
 							File.Delete(path_s);
 						}
 						
 						// A successful file leaves an earlier failure (2) standing.
-						if (erroR != 2) {
-							erroR = 0;
+						if (error != 2) {
+							error = 0;
 						}
 
 					} catch (Exception) {
-						fonT = AddFontResource(path_d);
+						added = AddFontResource(path_d);
 						ret = SendMessage(HWND_BROADCAST, WM_FONTCHANGE, 0, 0);
-						erroR = 2;
+						error = 2;
 					}
 				}
 			}
-			string infoinfo = "";
+			string infotitle = "";
 			string infotext = "";
-			if (erroR == 0) {
-				infoinfo = "新訊息";
+			if (error == 0) {
+				infotitle = "新訊息";
 				infotext = "更新後的字型安裝成功！";
 			}
 
-			if (erroR == 1) {
-				infoinfo = "字型更新訊息";
+			if (error == 1) {
+				infotitle = "字型更新訊息";
 				infotext = "沒有需要更新的字型！";
 			}
 
-			if (erroR == 2) {
-				infoinfo = "錯誤訊息";
+			if (error == 2) {
+				infotitle = "錯誤訊息";
 				infotext = "字型使用中無法更新！";
 			}
 
-			Console.WriteLine(erroR.ToString()); 
-			lockinfo(Resource1.skin2, Resource1.close, infoinfo, infotext);
+			Console.WriteLine(error.ToString()); 
+			ShowInfo(Resource1.skin2, Resource1.close, infotitle, infotext);
 			// The timer must be started before WaitMoment, because ShowDialog blocks and its
 			// message loop is what fires the tick.
 			StartKiller(6);
 			WaitMoment();
 		}
 
-		public static void lockinfo(Bitmap backimg, Bitmap closeimg, string title, string infotext) {
+		public static void ShowInfo(Bitmap backimg, Bitmap closeimg, string title, string infotext) {
 			TaskbarNotifier taskbarNotifier1 = new TaskbarNotifier();
 			taskbarNotifier1.TransparencyKey = Color.FromArgb(255, 0, 255);
 			taskbarNotifier1.SetBackgroundBitmap(backimg, Color.FromArgb(0, 0, 0));

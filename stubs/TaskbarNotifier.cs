@@ -1,4 +1,4 @@
-// Stand-in for the third-party CustomUIControls.TaskbarNotifier popup: only the members that Program.lockinfo uses.
+// Stand-in for the third-party CustomUIControls.TaskbarNotifier popup: only the members that Program.ShowInfo uses.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
