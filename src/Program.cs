@@ -46,8 +46,7 @@ namespace insfonts
 			if (MyFiles.Count == 0) {
 				error = 1;
 			} else {
-				foreach (string MyFile in MyFiles) {
-					string path_s = MyFile;
+				foreach (string path_s in MyFiles) {
 					string filename = Path.GetFileName(path_s);
 					string path_d = fontpath + "\\" + filename;
 					string path_test = @"C:\LORNERIA_FontClient\temp\" + filename + ".tmp";
@@ -108,7 +107,7 @@ namespace insfonts
 				infotext = "字型使用中無法更新！";
 			}
 
-			Console.WriteLine(error.ToString()); 
+			Console.WriteLine(error); 
 			ShowInfo(Resource1.skin2, Resource1.close, infotitle, infotext);
 			// The timer must be started before WaitMoment, because ShowDialog blocks and its
 			// message loop is what fires the tick.
@@ -200,13 +199,11 @@ namespace insfonts
 		public static void GetFiles(DirectoryInfo di, string searchPattern, ref ArrayList MyFiles) {
 			FileInfo[] files = di.GetFiles(searchPattern);
 			for (int i = 0; i < files.Length; i++) {
-				FileInfo fi = files[i];
-				MyFiles.Add(fi.FullName);
+				MyFiles.Add(files[i].FullName);
 			}
 			DirectoryInfo[] dirs = di.GetDirectories();
 			for (int i = 0; i < dirs.Length; i++) {
-				DirectoryInfo dinext = dirs[i];
-				GetFiles(dinext, searchPattern, ref MyFiles);
+				GetFiles(dirs[i], searchPattern, ref MyFiles);
 			}
 		}
 	}
